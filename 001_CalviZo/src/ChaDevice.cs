@@ -780,9 +780,9 @@ namespace CalviZo
 					return null;
 				}
 
-				// Eleven floats in ABCD order from MB_REG_BC_HI; field order is Bc, Gc, Yc, Rc,
-				// IRc, X, Y, Z, HazeT, ASTM, Saybolt.
-				List<float> data = this._MBClient.ReadBatchRegisters(ModbusMap.MB_REG_BC_HI, 11, FloatValueFormat.ABCD);
+				// Eleven floats in ABCD order (Default, high byte first) from MB_REG_BC_HI; field
+				// order is Bc, Gc, Yc, Rc, IRc, X, Y, Z, HazeT, ASTM, Saybolt.
+				List<float> data = this._MBClient.ReadBatchRegisters(ModbusMap.MB_REG_BC_HI, 11, FloatValueFormat.Default);
 
 				if (this._MBClient.LastRequest != null)
 				{

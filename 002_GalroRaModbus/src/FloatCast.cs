@@ -19,10 +19,11 @@ namespace GalroRa.Modbus
         /// <returns></returns>
         public static float Int2Float(uint i, FloatValueFormat Format)
         {
-            // BitConverter.GetBytes uses host byte order, so on a little-endian machine b[0] holds
-            // the lowest byte of i; every case below is written against that layout.
+            // BitConverter.GetBytes uses host byte order; it is turned into wire order, so b[0]
+            // holds the most significant byte of i, and every case below reads that layout.
             byte[] b = new byte[4];
             b = BitConverter.GetBytes(i);
+            if (BitConverter.IsLittleEndian) Array.Reverse(b);
 
             byte[] d = new byte[4];
             // Each case writes d in little-endian order for ToSingle; the digit comment names the
@@ -73,10 +74,11 @@ namespace GalroRa.Modbus
         /// <returns>Converted UInt32 number</returns>
         public static uint Float2Int(float f, FloatValueFormat Format)
         {
-            // The array from GetBytes replaces the one just allocated; on little-endian hardware
-            // b[0] is the lowest byte of the float.
+            // The array from GetBytes replaces the one just allocated; it is turned into wire
+            // order, so b[0] is the most significant byte of the float.
             byte[] b = new byte[4];
             b = BitConverter.GetBytes(f);
+            if (BitConverter.IsLittleEndian) Array.Reverse(b);
 
             // 1234
             UInt32 n = (
@@ -86,7 +88,7 @@ namespace GalroRa.Modbus
                 (UInt32)b[3]);
 
             // n starts as the b[0..3] packing; a Format not listed here keeps that default.
-            // Example: 1.0f gives host bytes 00 00 80 3F, so the default result is 0x0000803F.
+            // Example: 1.0f gives wire bytes 3F 80 00 00, so the default result is 0x3F800000.
             switch (Format)
             {
                 case FloatValueFormat.ByteSwap:

@@ -399,8 +399,9 @@ namespace GalroRa.Modbus
                 throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[8]), (int)replyData[8]);
             }
             ModbusCore.CheckTcpReply(replyData, dataLength, _RequestId, Rtu, CmdData.Id);
-            ReplyData = new byte[dataLength];
-            for (int i = 0; i < dataLength; i++)
+            // dataLength counts the custom-command header too; only the payload after it is returned.
+            ReplyData = new byte[dataLength - ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN];
+            for (int i = 0; i < ReplyData.Length; i++)
             {
                 ReplyData[i] = replyData[ModbusConstants.MB_TCP_HEADER_LEN + ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN + i];
             }

@@ -25,6 +25,7 @@ namespace CalviZo.Views
             // Setting the selection raises RS485Protocol_OnSelectedIndexChanged, which sets the
             // initial RTU control state.
             _ctrlRS485Protocol.SelectedItem = Program.Cfg.RS485Protocol;
+            _ctrlRtuNumber.Text = Program.Cfg.Rtu.ToString();
 
             _ctrlPollingPeriod.Text = Program.Cfg.PollingPeriod.ToString();
 

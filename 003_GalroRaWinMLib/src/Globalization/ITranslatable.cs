@@ -4,6 +4,7 @@ namespace GalroRa.WinMLib.Globalization
 {
     /// <summary>
     /// Toto rozhranie komunikuje s Translatorom, aby dal vediet ze je prelozitelny.
+    /// A single method; all translation work is left to the implementer.
     /// </summary>
     public interface ITranslatable
     {

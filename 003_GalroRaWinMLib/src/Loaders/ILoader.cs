@@ -4,10 +4,11 @@ namespace GalroRa.WinMLib.Loaders
     /// <summary>
     /// Common Loader interface.
     /// </summary>
-    interface ILoader
+    public interface ILoader
     {
         /// <summary>
         /// Downloads HEX file into target device througth Com port.
+        /// Download reports its result through ErrorCode, not a return value.
         /// </summary>
         /// <param name="TargetFile">Path to HEX file.</param>
         /// <param name="ErrorCode">Output return code.</param>
