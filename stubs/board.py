@@ -10,12 +10,14 @@ open, NAME=value / NAME commands, DONO, DOLC and DOCC. RS485: the proprietary AS
 E1, E2, EL, EF, and Modbus RTU at the RTU address; Modbus TCP serves the same registers on
 127.0.0.1. Python standard library only; it serves until killed.
 """
+import ctypes
 import os
 import select
 import signal
 import socket
 import struct
 import sys
+import termios
 import time
 import tty
 
@@ -27,6 +29,8 @@ REG_COUNT = 100
 REG_FLOATS = 10              # 40011 is holding offset 10: eleven floats, two registers each
 RESET_DELAY = 0.2            # the real board restarts on the DTR pulse that opening the port gives
 FRAME_GAP = 0.02             # silence that ends a Modbus RTU frame
+IN_OPEN, IN_CLOSE = 0x20, 0x18
+libc = ctypes.CDLL(None, use_errno=True)
 
 
 class Board:
@@ -170,26 +174,34 @@ def crc16(data):
 
 
 class Port:
-    """One pty linked at a path; connected while a program holds the other end."""
+    """One pty linked at a path; connected while a program holds the other end.
+
+    The opens and closes of the other end are counted from inotify events, in order, so a
+    program that closes the port and opens it again at once is seen opening it anew (it gets
+    its start-up lines again), however fast it does so.
+    """
 
     def __init__(self, board, link):
         self.board = board
         self.link = link
         self.master, slave = os.openpty()
         tty.setraw(slave)
+        self.settings = termios.tcgetattr(slave)
+        name = os.ttyname(slave)
         if os.path.islink(link):
             os.unlink(link)
-        os.symlink(os.ttyname(slave), link)
+        os.symlink(name, link)
         os.close(slave)
-        self.connected = False
+        self.watch = libc.inotify_init1(os.O_NONBLOCK)
+        libc.inotify_add_watch(self.watch, name.encode(), IN_OPEN | IN_CLOSE)
+        self.holders = 0
         self.buffer = b""
         self.last_rx = 0.0
         self.ready_at = None
 
-    def hung_up(self):
-        p = select.poll()
-        p.register(self.master, select.POLLIN)
-        return any(ev & select.POLLHUP for _, ev in p.poll(0))
+    @property
+    def connected(self):
+        return self.holders > 0
 
     def send(self, data):
         try:
@@ -198,14 +210,27 @@ class Port:
             pass
 
     def poll(self, now):
-        """Checks the link and reads what arrived."""
-        if self.hung_up():
-            self.connected = False
-            return
+        """Follows the opens and closes of the other end and reads what arrived."""
+        try:
+            events = os.read(self.watch, 4096)
+        except BlockingIOError:
+            events = b""
+        for i in range(0, len(events), 16):
+            mask = struct.unpack_from("iIII", events, i)[1]
+            if mask & IN_OPEN:
+                self.holders += 1
+                if self.holders == 1:
+                    self.buffer = b""
+                    self.opened(now)
+            elif mask & IN_CLOSE:
+                self.holders -= 1
         if not self.connected:
-            self.connected = True
-            self.buffer = b""
-            self.opened(now)
+            if events:
+                # A pty keeps 8 data bits and no parity whatever is asked, and glibc refuses a
+                # 7E2 setting there unless the speed changes too; so once the port is free, the
+                # line goes back to the settings it was made with (set through the master).
+                termios.tcsetattr(self.master, termios.TCSANOW, self.settings)
+            return
         if self.ready_at is not None and now >= self.ready_at:
             self.ready_at = None
             self.ready()
@@ -314,22 +339,25 @@ def main(argv):
     print("board: console %s, rs485 %s, modbus tcp 127.0.0.1:%d" % (console_link, rs485_link, tcp_port), flush=True)
     try:
         while True:
-            readable, _, _ = select.select([server] + list(clients), [], [], 0.005)
-            for sock in readable:
-                if sock is server:
-                    conn, _ = server.accept()
-                    clients[conn] = TcpClient(board, conn)
-                else:
-                    try:
-                        alive = clients[sock].receive()
-                    except OSError:
-                        alive = False
-                    if not alive:
-                        del clients[sock]
-                        sock.close()
+            p = select.poll()
+            fds = [server.fileno()] + list(clients) + [port.watch for port in ports]
+            for fd in fds + [port.master for port in ports if port.connected]:
+                p.register(fd, select.POLLIN)
+            events = p.poll(5)
             now = time.monotonic()
             for port in ports:
                 port.poll(now)
+            for fd, _ in events:
+                if fd == server.fileno():
+                    conn, _ = server.accept()
+                    clients[conn.fileno()] = TcpClient(board, conn)
+                elif fd in clients:
+                    try:
+                        alive = clients[fd].receive()
+                    except OSError:
+                        alive = False
+                    if not alive:
+                        clients.pop(fd).sock.close()
     except KeyboardInterrupt:
         pass
     finally:

@@ -83,7 +83,7 @@ namespace GalroRa.Modbus
             CmdData.Id = Function;
             CmdData.RequestedValues = Count;
             WriteHeader(CmdData, DeviceId, RegStartAddr - Origin, Count);
-            CmdData.RequestLength = 6;
+            SetRequestLength(CmdData, 6);
             // Unit id, function and byte count, then the data bytes.
             CmdData.ReplyLength = 3 + DataBytes;
             return CmdData;
@@ -110,7 +110,7 @@ namespace GalroRa.Modbus
             {
                 throw new ModbusProtocolException(string.Format("Register address {0} is not writeable.", RegAddr));
             }
-            CmdData.RequestLength = 6;
+            SetRequestLength(CmdData, 6);
             // The device echoes unit id, function, address and value.
             CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_WRITE_HR;
             return CmdData;
@@ -151,7 +151,7 @@ namespace GalroRa.Modbus
             {
                 throw new ModbusProtocolException(string.Format("Register address {0} is not writeable.", RegStartAddr));
             }
-            CmdData.RequestLength = p + CmdData.RequestData[6];
+            SetRequestLength(CmdData, p + CmdData.RequestData[6]);
             CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_WRITE_BATCH_HR;
             return CmdData;
         }
@@ -164,10 +164,7 @@ namespace GalroRa.Modbus
             ModbusCmdData CmdData = new ModbusCmdData();
             CmdData.Id = ModbusConstants.MB_FUNC_EXECUTE_CMD;
             CmdData.RequestLength = ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN + Data.Length;
-            if (CmdData.RequestLength > CmdData.RequestData.Length)
-            {
-                CmdData.RequestData = new byte[CmdData.RequestLength];
-            }
+            CmdData.RequestData = new byte[CmdData.RequestLength];
             CmdData.RequestData[0] = DeviceId;
             CmdData.RequestData[1] = CmdData.Id;
             CmdData.RequestData[2] = (byte)(Data.Length >> 8);
@@ -298,6 +295,17 @@ namespace GalroRa.Modbus
             CmdData.RequestData[3] = (byte)Address;
             CmdData.RequestData[4] = (byte)(Value >> 8);
             CmdData.RequestData[5] = (byte)Value;
+        }
+
+        /// <summary>
+        /// The clients send RequestData whole, so it is cut to the request's length.
+        /// </summary>
+        private static void SetRequestLength(ModbusCmdData CmdData, int Length)
+        {
+            byte[] data = CmdData.RequestData;
+            Array.Resize(ref data, Length);
+            CmdData.RequestData = data;
+            CmdData.RequestLength = Length;
         }
 
         private static int ReadWord(byte[] data, int pos)

@@ -37,7 +37,8 @@ namespace CalviZo.Tests
 
 		public static object Call(object owner, string name, params object[] args)
 		{
-			return owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
+			return owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null,
+				Array.ConvertAll(args, a => a.GetType()), null).Invoke(owner, args);
 		}
 	}
 }
