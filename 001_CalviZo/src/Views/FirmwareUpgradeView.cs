@@ -56,10 +56,10 @@ namespace CalviZo.Views
 
             int serialPortID = 20;
 
-            // The port name must be three characters followed by a number, e.g. "COM12" gives 12.
-            // This parse runs outside the task's try block, so a name without a numeric tail
-            // throws here on the UI thread.
-            int COMPort = int.Parse(portName.Substring(3));
+            // The port number is the number that ends the port name: "COM12" and "/dev/ttyS12"
+            // both give 12. This parse runs outside the task's try block, so a name without a
+            // numeric tail throws here on the UI thread.
+            int COMPort = int.Parse(System.Text.RegularExpressions.Regex.Match(portName, @"\d+$").Value);
 
             MMARM7ISPLoader loader = new MMARM7ISPLoader(COMPort, serialPortID);
 
