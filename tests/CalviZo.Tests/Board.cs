@@ -41,6 +41,9 @@ namespace CalviZo.Tests
 		{
 			_Process.Kill();
 			_Process.WaitForExit();
+			// Killed outright, the board leaves its links behind.
+			File.Delete(ConsolePort);
+			File.Delete(Rs485Port);
 		}
 
 		static string FindRoot()
