@@ -16,26 +16,8 @@ namespace GalroRa.Modbus
         /// <param name="RegAddr">Register address (1-based range address, e.g. 40001)</param>
         public static ModbusCmdData BuildReadRequestData(byte DeviceId, int RegAddr)
         {
-            ModbusCmdData CmdData = BuildBatchReadRequestData(DeviceId, RegAddr, 1);
-
-            // A single item reply has the fixed length of its function.
-            if (CmdData.Id == ModbusConstants.MB_FUNC_READ_COIL)
-            {
-                CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_READ_COIL;
-            }
-            else if (CmdData.Id == ModbusConstants.MB_FUNC_READ_DI)
-            {
-                CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_READ_DI;
-            }
-            else if (CmdData.Id == ModbusConstants.MB_FUNC_READ_AI)
-            {
-                CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_READ_AI;
-            }
-            else
-            {
-                CmdData.ReplyLength = ModbusConstants.MB_REPLY_LEN_READ_HR;
-            }
-            return CmdData;
+            // A batch of one has the single-item reply length of its function (MB_REPLY_LEN_*).
+            return BuildBatchReadRequestData(DeviceId, RegAddr, 1);
         }
 
         /// <summary>
