@@ -183,6 +183,7 @@ namespace CalviZo
 			catch { }
 
 			this._ConsoleSerialPort = null;
+			this.IsConsoleReady = false;
 		}
 
 		public void ConnectProtocolPort(String portName, String protocol, int rtu)
@@ -276,6 +277,7 @@ namespace CalviZo
 
 			this._ProtocolSerialPort = null;
 			this._MBClient = null;
+			this.IsProtoPortReady = false;
 		}
 
 		public void ResetBoard()

@@ -34,6 +34,7 @@ namespace CalviZo.Tests
 		{
 			Assert.True(_Dev.IsConsoleReady);
 			_Dev.DisconnectConsole();
+			Assert.False(_Dev.IsConsoleReady);
 
 			// The RS485 link never says CONSOLE READY: the wait runs out.
 			ChaDevice other = new ChaDevice();
@@ -48,6 +49,7 @@ namespace CalviZo.Tests
 			_Dev.ConnectProtocolPort(_Board.Rs485Port, "Modbus RTU", 1);
 			Assert.True(_Dev.IsProtoPortReady, string.Join("|", _Rx) + "##" + string.Join("|", _Tx));
 			_Dev.DisconnectProtocolPort();
+			Assert.False(_Dev.IsProtoPortReady);
 
 			_Dev.ConnectProtocolPort(_Board.Rs485Port, "Modbus RTU", 2);
 			Assert.False(_Dev.IsProtoPortReady);

@@ -139,7 +139,13 @@ namespace CalviZo.Tests
 
 			protocol.SelectedIndex = 1;
 			Assert.False(read.Enabled);
-			Program.ChaDev.DisconnectConsole();
+			protocol.SelectedIndex = 0;
+			ComboBox port = Ui.Get<ComboBox>(view, "_ctrlConsoleSerialPort");
+			port.SelectedIndex = 0;
+			Ui.Get<Button>(view, "_btnConsoleDisconnect").PerformClick();
+			Assert.False(read.Enabled);
+			port.SelectedIndex = 1;
+			Assert.True(Ui.Get<Button>(view, "_btnConsoleConnect").Enabled);
 			form.Close();
 			Program.MainWindow.Close();
 		}
