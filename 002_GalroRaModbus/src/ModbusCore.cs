@@ -234,7 +234,9 @@ namespace GalroRa.Modbus
         /// </summary>
         public static bool IsTcpException(byte[] reply, ushort transactionId, byte function)
         {
-            return ReadWord(reply, ModbusConstants.MB_TCP_HDR_REQUEST_ID_POS_HIGH) == transactionId &&
+            ModbusTcpHeader header = new ModbusTcpHeader();
+            header.Parse(reply);
+            return header.Id == transactionId &&
                 reply[ModbusConstants.MB_TCP_COMMAND_ID_POS] == (byte)(function | 0x80);
         }
 
@@ -244,15 +246,17 @@ namespace GalroRa.Modbus
         /// </summary>
         public static void CheckTcpReply(byte[] reply, int length, ushort transactionId, byte unitId, byte function)
         {
-            if (ReadWord(reply, ModbusConstants.MB_TCP_HDR_REQUEST_ID_POS_HIGH) != transactionId)
+            ModbusTcpHeader header = new ModbusTcpHeader();
+            header.Parse(reply);
+            if (header.Id != transactionId)
             {
                 throw new ModbusProtocolException("Reply transaction ID does not match the request.");
             }
-            if (ReadWord(reply, ModbusConstants.MB_TCP_HDR_PROTO_POS_HIGH) != 0)
+            if (header.ProtoId != 0)
             {
                 throw new ModbusProtocolException("Reply protocol ID is not Modbus.");
             }
-            if (ReadWord(reply, ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_HIGH) != length)
+            if (header.DataLength != length)
             {
                 throw new ModbusProtocolException("Reply length field is incorrect.");
             }
@@ -288,11 +292,6 @@ namespace GalroRa.Modbus
             Array.Resize(ref data, Length);
             CmdData.RequestData = data;
             CmdData.RequestLength = Length;
-        }
-
-        private static int ReadWord(byte[] data, int pos)
-        {
-            return (data[pos] << 8) | data[pos + 1];
         }
     }
 }
