@@ -6,7 +6,8 @@ using CalviZo.Views;
 namespace CalviZo
 {
 	/// <summary>
-	/// One tab per view above a read-only log; the device's TX and RX lines go to the log too.
+	/// One tab per view above a read-only log; the device's TX and RX lines and its poll results go
+	/// to the log too.
 	/// </summary>
 	public class MainWindow : Form
 	{
@@ -37,6 +38,9 @@ namespace CalviZo
 
 			Program.ChaDev.TxLog += line => Log("TX: {0}", line.Trim());
 			Program.ChaDev.RxLog += line => Log("RX: {0}", line.Trim());
+			Program.ChaDev.UpdateOperationResults += r => Log(
+				"RESULTS: Bc={0} Gc={1} Yc={2} Rc={3} IRc={4} X={5} Y={6} Z={7} HazeT={8} ASTM={9} Saybolt={10}",
+				r.Bc, r.Gc, r.Yc, r.Rc, r.IRc, r.X, r.Y, r.Z, r.HazeT, r.ASTM, r.Saybolt);
 		}
 
 		private void AddView(string title, UserControl view)

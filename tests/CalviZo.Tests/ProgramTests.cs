@@ -150,6 +150,32 @@ namespace CalviZo.Tests
 			Program.MainWindow.Close();
 		}
 
+		[Fact]
+		public void Rs485ConnectPollsAtTheSavedPeriodUntilDisconnect()
+		{
+			Program.MainWindow = new MainWindow();
+			Program.Cfg.RS485PortName = _Board.Rs485Port;
+			Program.Cfg.PollingPeriod = 1;
+			CommSettingsView view = new CommSettingsView();
+			Form form = Ui.Show(view);
+			// Closes the "PROTOCOL Port Connected." box from within its modal loop.
+			Timer closer = new Timer { Interval = 200 };
+			closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+			closer.Start();
+			Ui.Get<Button>(view, "_btnRS485Connect").PerformClick();
+			closer.Stop();
+			Ui.PumpUntil(() => Log().Contains("RESULTS: "));
+			Assert.Contains("RESULTS: Bc=20.48 Gc=20.48 Yc=20.48 Rc=20.48 IRc=20.48 X=40.96 Y=40.96 Z=40.96 HazeT=2.048 ASTM=2.048 Saybolt=9.52", Log());
+
+			Ui.Get<Button>(view, "_btnRS485Disconnect").PerformClick();
+			Assert.False(Program.ChaDev.IsPollingStarted);
+			string log = Log();
+			Ui.PumpUntil(() => false, 1500);
+			Assert.Equal(log, Log());
+			form.Close();
+			Program.MainWindow.Close();
+		}
+
 		static string Log()
 		{
 			return Program.MainWindow.Controls.OfType<TextBox>().Single().Text;

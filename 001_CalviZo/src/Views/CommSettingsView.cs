@@ -253,6 +253,8 @@ namespace CalviZo.Views
                     _btnRS485Connect.Enabled = false;
                     _btnRS485Disconnect.Enabled = true;
                     Program.MainWindow.Log("PROTOCOL Port Connected.");
+                    // The saved period is in seconds; the poller sleeps milliseconds.
+                    Program.ChaDev.StartPolling(Program.Cfg.PollingPeriod * 1000);
                 }
                 else {
                     MessageBox.Show("PROTOCOL Port Not Connected.\nPossible Board is not connected or wrong firmware loaded."
@@ -275,6 +277,8 @@ namespace CalviZo.Views
 
         private void RS485Disconnect_OnClick(object sender, EventArgs e)
         {
+            // Stopped first: the poller reads the port that the disconnect sets to null.
+            Program.ChaDev.StopPolling();
             Program.ChaDev.DisconnectProtocolPort();
             _ctrlRS485SerialPort.Enabled = true;
             _btnRS485Connect.Enabled = true;
