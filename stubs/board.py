@@ -29,6 +29,7 @@ REG_COUNT = 100
 REG_FLOATS = 10              # 40011 is holding offset 10: eleven floats, two registers each
 RESET_DELAY = 0.2            # the real board restarts on the DTR pulse that opening the port gives
 FRAME_GAP = 0.02             # silence that ends a Modbus RTU frame
+LINE_GAP = 0.2               # the start-up text comes in two parts, split inside the ready line
 IN_OPEN, IN_CLOSE = 0x20, 0x18
 libc = ctypes.CDLL(None, use_errno=True)
 
@@ -255,10 +256,14 @@ class Port:
 class ConsolePort(Port):
     def opened(self, now):
         self.waiting = None
+        self.startup = [b"Board stand-in starting\r\nSelf test passed\r\nCONSOLE ", b"READY\r\n"]
         self.ready_at = now + RESET_DELAY
 
     def ready(self):
-        self.send(b"Board stand-in starting\r\nSelf test passed\r\nCONSOLE READY\r\n")
+        # A serial line delivers text over time, so a reader may see half of a line alone.
+        self.send(self.startup.pop(0))
+        if self.startup:
+            self.ready_at = time.monotonic() + LINE_GAP
 
     def process(self, now):
         while b"\r" in self.buffer:

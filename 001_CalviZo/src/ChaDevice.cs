@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using CalviZo.Models;
 using System.ComponentModel;
+using System.Globalization;
 using GalroRa.Modbus;
 
 namespace CalviZo
@@ -142,6 +143,7 @@ namespace CalviZo
 
 			DateTime start = DateTime.Now;
 			this.IsConsoleReady = false;
+			String partial = "";
 			// Waits up to 30 seconds for "CONSOLE READY"; on timeout the loop just ends with
 			// IsConsoleReady false and no exception.
 			while (!this.IsConsoleReady)
@@ -156,10 +158,11 @@ namespace CalviZo
 					int cn = this._ConsoleSerialPort.BytesToRead;
 					byte[] buf = new byte[cn];
 					this._ConsoleSerialPort.Read(buf, 0, cn);
-					String bufstr = System.Text.ASCIIEncoding.ASCII.GetString(buf);
-					// A chunk may end mid-line, so a ready line split across two reads is not
-					// matched.
-					String[] bufstrlines = bufstr.Split(new String[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+					String bufstr = partial + System.Text.ASCIIEncoding.ASCII.GetString(buf);
+					// A chunk may end mid-line: that unfinished tail is kept and read with the next
+					// chunk, so a ready line split across two reads is still matched.
+					partial = bufstr.Substring(bufstr.LastIndexOf('\n') + 1);
+					String[] bufstrlines = bufstr.Substring(0, bufstr.Length - partial.Length).Split(new String[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 					foreach (String line in bufstrlines)
 					{
 						OnRxLogDelegate(line);
@@ -568,9 +571,8 @@ namespace CalviZo
 			String[] p = input.Split('=');
 			if (p.Length >= 2)
 			{
-				// Parsed with the current culture, so a decimal point reply can fail or misread
-				// where the comma is the separator.
-				return Double.Parse(p[1].Trim());
+				// The board replies with a decimal point whatever the current culture.
+				return Double.Parse(p[1].Trim(), CultureInfo.InvariantCulture);
 			}
 			throw new Exception("Wrong input data format: [" + input + "].");
 		}
@@ -586,9 +588,8 @@ namespace CalviZo
 		/// </summary>
 		public void ExecuteSetCommand(String cmdname, System.ValueType value)
 		{
-			// The value is formatted with the current culture, which decides the decimal separator
-			// sent for floats.
-			String cmd = String.Format("{0}={1}\r", cmdname, value);
+			// Floats are sent with a decimal point whatever the current culture.
+			String cmd = String.Format(CultureInfo.InvariantCulture, "{0}={1}\r", cmdname, value);
 			this.OnTxLogDelegate(cmd);
 			this._ConsoleSerialPort.Write(cmd);
 
@@ -633,7 +634,7 @@ namespace CalviZo
 			line = this._ConsoleSerialPort.ReadLine();
 			this.OnRxLogDelegate(line);
 
-			float result = float.Parse(line.Split(':')[1].Trim());
+			float result = float.Parse(line.Split(':')[1].Trim(), CultureInfo.InvariantCulture);
 			return result;
 		}
 
@@ -744,7 +745,10 @@ namespace CalviZo
 					e.Cancel = true;
 					break;
 				}
-				if (!this._ProtocolSerialPort.IsOpen)
+				// Read once: a disconnect sets the field to null, and polling then waits for the
+				// next connect as it does for a closed port.
+				SerialPort port = this._ProtocolSerialPort;
+				if (port == null || !port.IsOpen)
 				{
 					Thread.Sleep(500);
 					continue;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using CalviZo.Models;
 using Xunit;
@@ -33,6 +34,8 @@ namespace CalviZo.Tests
 		public void ConsoleConnectsOnlyOnReadyLine()
 		{
 			Assert.True(_Dev.IsConsoleReady);
+			// The board sends the ready line in two parts.
+			Assert.Contains("CONSOLE READY", _Rx);
 			_Dev.DisconnectConsole();
 			Assert.False(_Dev.IsConsoleReady);
 
@@ -91,6 +94,24 @@ namespace CalviZo.Tests
 
 			DacValues d = _Dev.ReadDacValues();
 			Assert.Equal(new[] { 1000, 2000, 3000, 4000, 500 }, new[] { d.Blue, d.Green, d.Yellow, d.Red, d.InfraRed });
+		}
+
+		[Fact]
+		public void ConsoleNumbersKeepTheDecimalPointInACommaCulture()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				_Dev.WriteAsmtAndSayboltParams(new AsmtAndSayboltParams { AsmtMultiplier = 1.5f, AsmtOffset = -0.25f, SayboltMultiplier = 2, SayboltOffset = 3 });
+				AsmtAndSayboltParams p = _Dev.ReadAsmtAndSayboltParams();
+				Assert.Equal(new[] { 1.5f, -0.25f, 2, 3 }, new[] { p.AsmtMultiplier, p.AsmtOffset, p.SayboltMultiplier, p.SayboltOffset });
+				Assert.Equal(24.42, _Dev.ExecuteLevelCalibration().Blue);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -163,6 +184,26 @@ namespace CalviZo.Tests
 				Assert.True(results.TryTake(out r, 5000));
 			}
 			// xunit waits for the worker that the test started before it disposes the test.
+			_Dev.StopPolling();
+		}
+
+		[Fact]
+		public void PollingWaitsOutADisconnectAndGoesOnAfterTheNextConnect()
+		{
+			_Dev.ConnectProtocolPort(_Board.Rs485Port, "Proprietary", 1);
+			var results = new System.Collections.Concurrent.BlockingCollection<OperationResults>();
+			_Dev.UpdateOperationResults += results.Add;
+			_Dev.StartPolling(50);
+			OperationResults r;
+			Assert.True(results.TryTake(out r, 5000));
+
+			_Dev.DisconnectProtocolPort();
+			Thread.Sleep(500);
+			while (results.TryTake(out r))
+			{
+			}
+			_Dev.ConnectProtocolPort(_Board.Rs485Port, "Proprietary", 1);
+			Assert.True(results.TryTake(out r, 5000));
 			_Dev.StopPolling();
 		}
 
