@@ -96,13 +96,12 @@ namespace CalviZo.Views
 
         private bool IsValidDeviceRtuNumber()
         {
-            // Checked before int.Parse, which throws on empty text. MaxLength 3 keeps the digits
-            // within int range.
+            // Pasted text passes the key filter, so text that is not a number fails here too.
             if (_ctrlRtuNumber.Text == "") {
                 return false;
             }
-            int value = int.Parse(_ctrlRtuNumber.Text);
-            if (value < 1 || value > 255) {
+            int value;
+            if (!int.TryParse(_ctrlRtuNumber.Text, out value) || value < 1 || value > 255) {
                 return false;
             }
             return true;
@@ -123,8 +122,8 @@ namespace CalviZo.Views
             if (_ctrlPollingPeriod.Text == "") {
                 return false;
             }
-            int value = int.Parse(_ctrlPollingPeriod.Text);
-            if (value < 1 || value > 3600) {
+            int value;
+            if (!int.TryParse(_ctrlPollingPeriod.Text, out value) || value < 1 || value > 3600) {
                 return false;
             }
             return true;
