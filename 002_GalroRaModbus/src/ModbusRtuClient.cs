@@ -29,8 +29,7 @@ namespace GalroRa.Modbus
         /// <param name="DeviceId">Target modbus device Id</param>
         public ModbusRtuClient(SerialPort ComPort, byte DeviceId)
         {
-            // These two counters only ever grow across calls, so they total bytes sent and
-            // expected rather than the size of the last exchange.
+            // Each exchange sets these two to its own request and expected reply sizes.
             _LastRequestLen = 0;
             _LastReplyLen = 0;
 
@@ -89,9 +88,10 @@ namespace GalroRa.Modbus
                 throw new Exception("COM port is not initialized.");
             }
 
-            // Port settings are copied first because the old object is replaced; timeouts,
-            // handshake and other settings not read here revert to SerialPort defaults.
+            // Port settings are copied first because the old object is replaced; handshake and
+            // other settings not read here revert to SerialPort defaults.
             Int32 baudRate = _ComPort.BaudRate;
+            Int32 readTimeout = _ComPort.ReadTimeout;
             string portName = _ComPort.PortName;
             System.IO.Ports.Parity parity = _ComPort.Parity;            
             Int32 dataBits = _ComPort.DataBits;
@@ -110,6 +110,7 @@ namespace GalroRa.Modbus
             catch { /* Already closed */ }
 
             _ComPort = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
+            _ComPort.ReadTimeout = readTimeout;
             // Open throws if the port cannot be opened; the field then holds an unopened port.
             _ComPort.Open();
         }
@@ -339,11 +340,11 @@ namespace GalroRa.Modbus
 
         /// <summary>
         /// Read continues range of the registers and convert received data to floating-point format.
-        /// Target register count value is a register COUNT to be read, but not a float value count. Two Int16 
-        /// registers required to be read to obtain full float value data.
+        /// Count is a float value count, not a register count: two Int16 registers are read for
+        /// each float value.
         /// </summary>
         /// <param name="RegStartAddr">First register address to read</param>
-        /// <param name="Count">INT16 Items count to read</param>
+        /// <param name="Count">Float values count to read</param>
         /// <returns>Res value as Int32 List</returns>
         public List<float> ReadBatchRegisters(Int32 RegStartAddr, Int32 Count, FloatValueFormat Format)
         {
@@ -463,7 +464,7 @@ namespace GalroRa.Modbus
 
             // 6 covers device id, function code, two length bytes and two CRC bytes around the
             // payload.
-            _LastRequestLen += (RequestData.Length + 6);
+            _LastRequestLen = (RequestData.Length + 6);
 
             //
             // Pre-build custom operation command
@@ -588,7 +589,7 @@ namespace GalroRa.Modbus
                 buf, TargetReplyLen, this._DeviceId,
                 ModbusConstants.MB_FUNC_EXECUTE_CMD);
 
-            _LastReplyLen += TargetReplyLen;
+            _LastReplyLen = TargetReplyLen;
             //
             // Return command execution results to the application
             //
@@ -614,10 +615,10 @@ namespace GalroRa.Modbus
             Int32 RequestLen = CmdData.RequestLength + ModbusConstants.MB_RTU_CRC16_LEN;
             Int32 ReplyLen = CmdData.ReplyLength + ModbusConstants.MB_RTU_CRC16_LEN;
 
-            // The expected reply length is counted before sending, so it is added even when the
+            // The expected reply length is set before sending, so it is kept even when the
             // exchange fails.
-            _LastRequestLen += RequestLen;
-            _LastReplyLen += ReplyLen;
+            _LastRequestLen = RequestLen;
+            _LastReplyLen = ReplyLen;
 
             byte[] req = new byte[RequestLen];
             byte[] rep = new byte[ReplyLen];

@@ -38,8 +38,7 @@ namespace GalroRa.Modbus
         private byte[] _LastReply;
         private int _LastReplyReadTime;
         /// <summary>
-        /// These two totals only ever grow: each call adds its frame length and nothing resets
-        /// them, so they hold sums since construction, not the size of the last frame.
+        /// Each call sets these to its own frame lengths, so they hold the last exchange's sizes.
         /// </summary>
         private int _LastRequestLen;
         private int _LastReplyLen;
@@ -108,11 +107,11 @@ namespace GalroRa.Modbus
                 try
                 {
                     _Client.Shutdown(SocketShutdown.Both);
-                    _Client.Close();
                 }
                 catch
                 {
                 }
+                _Client.Close();
                 _Client = null;
             }
             _Client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -138,8 +137,8 @@ namespace GalroRa.Modbus
 
                 if (!_Client.Connected)
                 {
-                    _Client.Disconnect(true);
-                    _Client.Close();
+                    // Closes the socket that never connected; Socket.Disconnect would throw here.
+                    Disconnect();
                     throw new InvalidOperationException("Socket was not connected by timeout.");
                 }
             }
@@ -316,7 +315,7 @@ namespace GalroRa.Modbus
             ReplyData = new byte[0];
             ModbusCmdData CmdData = ModbusCore.BuildExecuteCmdData(Rtu, RequestData);
             int dataLen = CmdData.RequestLength + HeaderLength;
-            _LastRequestLen += dataLen;
+            _LastRequestLen = dataLen;
             byte[] requestData = new byte[dataLen];
             // Sized for the largest allowed reply plus the 6 header bytes, since the real length
             // is known only after the header arrives.
@@ -375,7 +374,7 @@ namespace GalroRa.Modbus
 
             //Read maximum units of data.
             int dataLen2 = dataLength + 6;
-            _LastReplyLen += dataLen2;
+            _LastReplyLen = dataLen2;
             // Remaining bytes after the header; posReply is 6 here, so a length of 5 gives 5 more
             // bytes.
             readCount = dataLen2 - posReply;
@@ -421,10 +420,10 @@ namespace GalroRa.Modbus
             int dataLen = CmdData.RequestLength + HeaderLength;
             // Expected full reply size: ReplyLength PDU bytes plus the 6-byte header.
             int reqDataLen = CmdData.ReplyLength + HeaderLength;
-            _LastRequestLen += dataLen;
-            // Counted before sending, so the total grows by the expected size even when the
-            // exchange later fails.
-            _LastReplyLen += reqDataLen;
+            _LastRequestLen = dataLen;
+            // Set before sending, so it holds the expected size even when the exchange later
+            // fails.
+            _LastReplyLen = reqDataLen;
             byte[] requestData = new byte[dataLen];
             byte[] replyData = new byte[reqDataLen];
             _RequestId++;

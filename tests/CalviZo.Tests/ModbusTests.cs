@@ -58,7 +58,7 @@ namespace CalviZo.Tests
 
 			client.ReOpen();
 			Assert.True(client.Connected);
-			client.ReadTimeout = 2000;
+			Assert.Equal(2000, client.ReadTimeout);
 			Assert.Equal(110, client.ReadRegister(40001));
 			client.Dispose();
 			Assert.False(client.Connected);
