@@ -52,6 +52,10 @@ namespace CalviZo.Tests
 			channel.Write(Encoding.ASCII.GetBytes("E2\r"), 3);
 			Thread.Sleep(200);
 			Assert.Equal("E2=00952;", Encoding.ASCII.GetString(channel.Read()));
+			// The second reply comes after the first has been read: Read waits for all it asked for.
+			channel.Write(Encoding.ASCII.GetBytes("DT\r"), 3);
+			System.Threading.Tasks.Task.Delay(100).ContinueWith(t => channel.Write(Encoding.ASCII.GetBytes("E1\r"), 3));
+			Assert.Equal("DT=00000;E1=00205;", Encoding.ASCII.GetString(channel.Read(18)));
 			channel.Close();
 			File.Delete(link);
 		}
@@ -70,6 +74,9 @@ namespace CalviZo.Tests
 			Thread.Sleep(200);
 			Assert.Equal(11, channel.Read().Length);
 			Assert.Throws<InvalidOperationException>(() => channel.Write(request, 14));
+			channel.Write(request, 12);
+			System.Threading.Tasks.Task.Delay(100).ContinueWith(t => channel.Write(request, 12));
+			Assert.Equal(new byte[] { 0, 1, 0, 0, 0, 5, 1, 3, 2, 0, 110, 0, 1, 0, 0, 0, 5, 1, 3, 2, 0, 110 }, channel.Read(22));
 			channel.Close();
 		}
 
@@ -229,6 +236,12 @@ namespace CalviZo.Tests
 			bar.Value = 0;
 			Bitmap plain = Paint(bar);
 			Assert.True(Count(plain, c => c.GetBrightness() < 0.3f) > 10, "text");
+			// 100 of 0..200 is painted as 50 of 0..100 is: the same text and fill.
+			Bitmap half = Paint(new ProgressBarWithText { Size = bar.Size, Value = 50 });
+			Bitmap halfOf200 = Paint(new ProgressBarWithText { Size = bar.Size, Maximum = 200, Value = 100 });
+			for (int x = 0; x < bar.Width; x++)
+				for (int y = 0; y < bar.Height; y++)
+					Assert.Equal(half.GetPixel(x, y), halfOf200.GetPixel(x, y));
 
 			BorderedLabel label = new BorderedLabel();
 			label.Size = new Size(60, 20);

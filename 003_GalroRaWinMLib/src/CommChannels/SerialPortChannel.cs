@@ -75,8 +75,13 @@ namespace GalroRa.WinMLib.CommChannels
         public byte[] Read(int Count)
         {
             byte[] bytes = new byte[Count];
-            // SerialPort.Read may return fewer than Count bytes; unfilled entries stay zero.
-            ComPort.Read(bytes, 0, Count);
+            // SerialPort.Read may return fewer than Count bytes, so it is called until all have
+            // come; ReadTimeout ends the wait with a TimeoutException.
+            int read = 0;
+            while (read < Count)
+            {
+                read += ComPort.Read(bytes, read, Count - read);
+            }
             return bytes;
         }
 

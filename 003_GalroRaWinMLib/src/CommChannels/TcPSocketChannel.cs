@@ -136,9 +136,9 @@ namespace GalroRa.WinMLib.CommChannels
         //------------------------------------------------------------
         public byte[] Read(int Count)
         {
-            byte[] data = new byte[Count];
-            // BinaryReader.Read may return fewer than Count bytes; unfilled entries stay zero.
-            TcpReader.Read(data, 0, Count);
+            // BinaryReader.ReadBytes reads until Count bytes have come; it returns fewer only when
+            // the peer closes the stream.
+            byte[] data = TcpReader.ReadBytes(Count);
             return data;
         }
 

@@ -33,7 +33,7 @@ namespace GalroRa.WinMLib.Controls
 
             Graphics g = e.Graphics;
 
-            string txtBuffer = (TextStyle == ProgressBarTextStyle.Percentage) ? Value.ToString() + "%" : this.Text;
+            string txtBuffer = (TextStyle == ProgressBarTextStyle.Percentage) ? ((int)(100f * (Value - Minimum) / (Maximum - Minimum))).ToString() + "%" : this.Text;
 
             SizeF tsize = g.MeasureString(txtBuffer, TextFont);
 
@@ -51,14 +51,15 @@ namespace GalroRa.WinMLib.Controls
 
             if (Value > 0)
             {
-                // Fill width is Value/Maximum of the inner width: 50/100 of 96 px gives 48 px.
-                Rectangle clip = new Rectangle(rect.X, rect.Y, (int)Math.Round(((float)Value / base.Maximum) * rect.Width),
+                // Fill width is Value's share of the Minimum..Maximum range of the inner width: 50 of
+                // 0..100 on 96 px gives 48 px.
+                Rectangle clip = new Rectangle(rect.X, rect.Y, (int)Math.Round(((float)(Value - Minimum) / (base.Maximum - Minimum)) * rect.Width),
                                                 rect.Height);
 
                 if (ProgressBarRenderer.IsSupported)
                     ProgressBarRenderer.DrawHorizontalChunks(g, clip);
                 else
-                    g.FillRectangle(new SolidBrush(Color.Green), clip);
+                    g.FillRectangle(Brushes.Green, clip);
 
                 // Only the text's top-left point is tested for the switch to white.
                 if (clip.Contains(p))

@@ -123,9 +123,9 @@ namespace GalroRa.WinMLib.Loaders
                             if (AddressType == 4) FullStartAddress <<= 16;
                             // Looks like Silabs Start-Seg-Address = EA+D. (Not from base).
                             int HexBufferPos = FullStartAddress + Addr - BaseAddr;
-                            // Only the start position is checked; a record running past the end of
-                            // HexData throws IndexOutOfRangeException in the copy.
-                            if (HexBufferPos > HexData.Length)
+                            // The whole record must fit in HexData: one below BaseAddr or running past
+                            // its end is refused before the copy.
+                            if (HexBufferPos < 0 || HexBufferPos + DataCount > HexData.Length)
                             {
                                 throw new InvalidOperationException("Try to write out of available buffer size.");
                             }
