@@ -96,10 +96,8 @@ namespace CalviZo.Views
 
         private bool IsValidDeviceRtuNumber()
         {
-            // Pasted text passes the key filter, so text that is not a number fails here too.
-            if (_ctrlRtuNumber.Text == "") {
-                return false;
-            }
+            // Empty text fails, and so does pasted text that is not a number: a paste passes the
+            // key filter.
             int value;
             if (!int.TryParse(_ctrlRtuNumber.Text, out value) || value < 1 || value > 255) {
                 return false;
@@ -119,9 +117,6 @@ namespace CalviZo.Views
 
         private bool IsValidPollingPeriod()
         {
-            if (_ctrlPollingPeriod.Text == "") {
-                return false;
-            }
             int value;
             if (!int.TryParse(_ctrlPollingPeriod.Text, out value) || value < 1 || value > 3600) {
                 return false;
