@@ -71,12 +71,12 @@ namespace GalroRa.WinMLib
             }
             // Takes the first match at any depth, so the same name elsewhere in the tree can be
             // picked up first.
-            XElement vargen = rootElm.Descendants(name).FirstOrDefault();
-            if (vargen == null)            
+            XElement elm = rootElm.Descendants(name).FirstOrDefault();
+            if (elm == null)            
             {
                 return defaultValue;
             }
-            return (T) System.Enum.Parse(typeof(T), vargen.Value);
+            return (T) System.Enum.Parse(typeof(T), elm.Value);
         }
         public static string GetStringValue(XElement rootElm, string name, string defaultValue)
         {

@@ -54,14 +54,14 @@ namespace CalviZo.Views
                 return;
             }
 
-            int serialPortID = 20;
+            int interPacketDelay = 20;
 
             // The port number is the number that ends the port name: "COM12" and "/dev/ttyS12"
             // both give 12. This parse runs outside the task's try block, so a name without a
             // numeric tail throws here on the UI thread.
-            int COMPort = int.Parse(System.Text.RegularExpressions.Regex.Match(portName, @"\d+$").Value);
+            int portNumber = int.Parse(System.Text.RegularExpressions.Regex.Match(portName, @"\d+$").Value);
 
-            MMARM7ISPLoader loader = new MMARM7ISPLoader(COMPort, serialPortID);
+            MMARM7ISPLoader loader = new MMARM7ISPLoader(portNumber, interPacketDelay);
 
             loader.CallbackLoader += LoaderCallbackFunc;
 
@@ -194,7 +194,7 @@ namespace CalviZo.Views
      
         }
 
-        private void Stop_OnCLick(object sender, EventArgs e)
+        private void Stop_OnClick(object sender, EventArgs e)
         {
             // Stop only raises the flag. The loader receives it through LoaderCallbackFunc.
             _CancelDownloading = true;
@@ -345,7 +345,7 @@ namespace CalviZo.Views
             this._btnStop.TabIndex = 43;
             this._btnStop.Text = "Stop";
             this._btnStop.UseVisualStyleBackColor = false;
-            this._btnStop.Click += new System.EventHandler(this.Stop_OnCLick);
+            this._btnStop.Click += new System.EventHandler(this.Stop_OnClick);
             // 
             // _btnUpgrade
             // 
