@@ -841,7 +841,7 @@ namespace CalviZo
 			}
 
 			// Check termination character
-			if (data[RS485Protocol.CMD_FULL_RESP_LENGTH - 1] != (char)';')
+			if (data[RS485Protocol.CMD_FULL_RESP_LENGTH - 1] != ';')
 			{
 				this.OnRxLogDelegate("INCORRECT EF COMMAND RESPONSE! NO TERMINATION CHARACTER!");
 				return null;

@@ -21,8 +21,7 @@ namespace GalroRa.Modbus
         {
             // BitConverter.GetBytes uses host byte order; it is turned into wire order, so b[0]
             // holds the most significant byte of i, and every case below reads that layout.
-            byte[] b = new byte[4];
-            b = BitConverter.GetBytes(i);
+            byte[] b = BitConverter.GetBytes(i);
             if (BitConverter.IsLittleEndian) Array.Reverse(b);
 
             byte[] d = new byte[4];
@@ -74,10 +73,9 @@ namespace GalroRa.Modbus
         /// <returns>Converted UInt32 number</returns>
         public static uint Float2Int(float f, FloatValueFormat Format)
         {
-            // The array from GetBytes replaces the one just allocated; it is turned into wire
-            // order, so b[0] is the most significant byte of the float.
-            byte[] b = new byte[4];
-            b = BitConverter.GetBytes(f);
+            // GetBytes uses host byte order; it is turned into wire order, so b[0] is the most
+            // significant byte of the float.
+            byte[] b = BitConverter.GetBytes(f);
             if (BitConverter.IsLittleEndian) Array.Reverse(b);
 
             // 1234

@@ -241,8 +241,6 @@ namespace GalroRa.Modbus
             _LastReply = null;
             _LastRequest = null;
 
-            List<Int32> result = new List<int>();
-
             // Build a modbus command packet to send to device
             ModbusCmdData CmdData = ModbusCore.BuildBatchReadRequestData(_DeviceId, RegStartAddr, Count);            
 
@@ -473,11 +471,11 @@ namespace GalroRa.Modbus
 
 
             int p = 0;
-            req[p++] = (byte)this._DeviceId; // RTU
-            req[p++] = (byte)ModbusConstants.MB_FUNC_EXECUTE_CMD; // function code
+            req[p++] = this._DeviceId; // RTU
+            req[p++] = ModbusConstants.MB_FUNC_EXECUTE_CMD; // function code
             // The length field is two bytes, high first, so payloads longer than 65535 bytes wrap
             // in the header.
-            req[p++] = (byte)(((UInt16)RequestData.Length) >> (byte)8);
+            req[p++] = (byte)(RequestData.Length >> 8);
             req[p++] = (byte)(RequestData.Length);
             foreach (byte b in RequestData)
             {

@@ -122,7 +122,7 @@ namespace GalroRa.Modbus
             // cannot connect.
             if(IPAddress.TryParse(DevAddr, out tmpAddr) == true)
             {
-                IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(DevAddr), Port);
+                IPEndPoint endPoint = new IPEndPoint(tmpAddr, Port);
                 result = _Client.BeginConnect(endPoint, null, null);
             }
             else
@@ -395,7 +395,7 @@ namespace GalroRa.Modbus
             //Check the answer.
             if (ModbusCore.IsTcpException(replyData, _RequestId, CmdData.Id) == true)
             {
-                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[8]), (int)replyData[8]);
+                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[8]), replyData[8]);
             }
             ModbusCore.CheckTcpReply(replyData, dataLength, _RequestId, Rtu, CmdData.Id);
             // dataLength counts the custom-command header too; only the payload after it is returned.
@@ -480,7 +480,7 @@ namespace GalroRa.Modbus
             // A short total can only come from the exception exit of the loop, so the device's
             // exception code is reported.
             if (total != reqDataLen)
-                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]), (int)replyData[8]);
+                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]), replyData[8]);
             // Timing covers only successful replies; on an exception it stays 0.
             TimeSpan elapsed = DateTime.Now - startTime;
             _LastReplyReadTime = (int)elapsed.TotalMilliseconds;

@@ -74,14 +74,14 @@ namespace GalroRa.WinMLib.Loaders
 
                         if (RecordType < 0 || RecordType > 5)
                         {
-                            throw new InvalidOperationException(string.Format("Record Type in HEX file is unknown [{0}]", (int)RecordType));
+                            throw new InvalidOperationException(string.Format("Record Type in HEX file is unknown [{0}]", RecordType));
                         }
 
                         // Record checksum: the low byte of the sum of all bytes plus the checksum
                         // byte must be 0, so the expected value is the two's complement of the
                         // sum. E.g. count 02, address 0000, type 00, data 01 02: sum 5, checksum
                         // 0xFB.
-                        byte CRC8 = (byte)((int)DataCount + ((int)Addr & 0xFF) + (((int)Addr & 0xFF00) >> 8) + (int)RecordType);
+                        byte CRC8 = (byte)(DataCount + (Addr & 0xFF) + ((Addr & 0xFF00) >> 8) + RecordType);
                         byte[] Data = new byte[DataCount];
                         for (int i = 0; i < DataCount; i++)
                         {
