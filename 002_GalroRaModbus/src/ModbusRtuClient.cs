@@ -485,7 +485,7 @@ namespace GalroRa.Modbus
             //
             // Build modbus CRC16
             //
-            UInt16 crc = ModbusCore.Crc16(req, req.Length - 2);
+            UInt16 crc = ModbusCore.Crc16(req, req.Length - ModbusConstants.MB_RTU_CRC16_LEN);
             req[p++] = (byte)(crc);
             req[p++] = (byte)(crc >> 8);
 
@@ -536,7 +536,7 @@ namespace GalroRa.Modbus
                     else if (buf[0] == _DeviceId && buf[1] == (ModbusConstants.MB_FUNC_EXECUTE_CMD))
                     {
                         // Correct, result length recieved
-                        TargetReplyLen = 4;
+                        TargetReplyLen = ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN;
                         RequestLen = (TargetReplyLen - CapturedLen);
                     }
                     else
@@ -547,7 +547,7 @@ namespace GalroRa.Modbus
 
                 }
 
-                if (CapturedLen == 4)
+                if (CapturedLen == ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN)
                 {
                     //
                     // Extract length of returned command results
@@ -565,19 +565,19 @@ namespace GalroRa.Modbus
                     // Calculate target reply length: 
                     // DataArrayLen + RTU + FuncCode + DataLen LowHi + CRC16
                     //
-                    TargetReplyLen = (DataBytesLen + 4 + 2);
+                    TargetReplyLen = (DataBytesLen + ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN + ModbusConstants.MB_RTU_CRC16_LEN);
                     RequestLen = (TargetReplyLen - CapturedLen);
                 }
 
                 // The exception test at five bytes fires only on the exception path, since a
                 // normal reply at four bytes already checked the function code.
-                if (CapturedLen == 5)
+                if (CapturedLen == ModbusConstants.MB_RTU_EXCEPTION_REPLY_LEN)
                 {
                     if (ModbusCore.IsRtuException(buf, ModbusConstants.MB_FUNC_EXECUTE_CMD))
                     {
                         throw new ModbusExceptionException(
-                            string.Format("Device return EXCEPTION code #{0}", buf[2]),
-                            buf[2]);
+                            string.Format("Device return EXCEPTION code #{0}", buf[ModbusConstants.MB_RTU_EXCEPTION_CODE_POS]),
+                            buf[ModbusConstants.MB_RTU_EXCEPTION_CODE_POS]);
                     }
                 }
             }
@@ -591,10 +591,10 @@ namespace GalroRa.Modbus
             //
             // Return command execution results to the application
             //
-            ReplyData = new byte[TargetReplyLen - 4 - 2];
-            Int32 pos = 4;
+            ReplyData = new byte[TargetReplyLen - ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN - ModbusConstants.MB_RTU_CRC16_LEN];
+            Int32 pos = ModbusConstants.MB_CUSTOM_CMD_HEADER_LEN;
             Int32 rpos = 0;
-            while (pos < TargetReplyLen - 2)
+            while (pos < TargetReplyLen - ModbusConstants.MB_RTU_CRC16_LEN)
             {
                 ReplyData[rpos] = buf[pos];
                 pos++;
@@ -669,7 +669,7 @@ namespace GalroRa.Modbus
                     throw new ModbusExceptionException(
                         string.Format("Device return EXCEPTION code #{0}", 
                         rep[ModbusConstants.MB_RTU_EXCEPTION_CODE_POS]),
-                        rep[2]);
+                        rep[ModbusConstants.MB_RTU_EXCEPTION_CODE_POS]);
                 }
             }
             TimeSpan span = DateTime.Now - start;

@@ -319,7 +319,7 @@ namespace GalroRa.Modbus
             byte[] requestData = new byte[dataLen];
             // Sized for the largest allowed reply plus the 6 header bytes, since the real length
             // is known only after the header arrives.
-            byte[] replyData = new byte[ModbusConstants.MB_MAX_DATA_LEN + 6];
+            byte[] replyData = new byte[ModbusConstants.MB_MAX_DATA_LEN + HeaderLength];
             _RequestId++;
             int posRequest = 0;
             //MBAP header.
@@ -350,7 +350,7 @@ namespace GalroRa.Modbus
             int posReply = 0;
             int readLeft = 0;
             // First read exactly the 6-byte header; its length field says how much more to read.
-            int readCount = readLeft = 6;
+            int readCount = readLeft = HeaderLength;
             int readTotal = 0;
             while (posReply != readLeft)
             {
@@ -365,7 +365,7 @@ namespace GalroRa.Modbus
             }
 
             //Get data length.
-            int dataLength = replyData[4] << 8 | replyData[5];
+            int dataLength = replyData[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_HIGH] << 8 | replyData[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_LOW];
             // Rejects lengths that would overrun replyData before reading the body.
             if (dataLength > ModbusConstants.MB_MAX_DATA_LEN)
             {
@@ -373,7 +373,7 @@ namespace GalroRa.Modbus
             }
 
             //Read maximum units of data.
-            int dataLen2 = dataLength + 6;
+            int dataLen2 = dataLength + HeaderLength;
             _LastReplyLen = dataLen2;
             // Remaining bytes after the header; posReply is 6 here, so a length of 5 gives 5 more
             // bytes.
@@ -395,7 +395,7 @@ namespace GalroRa.Modbus
             //Check the answer.
             if (ModbusCore.IsTcpException(replyData, _RequestId, CmdData.Id) == true)
             {
-                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[8]), replyData[8]);
+                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]), replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]);
             }
             ModbusCore.CheckTcpReply(replyData, dataLength, _RequestId, Rtu, CmdData.Id);
             // dataLength counts the custom-command header too; only the payload after it is returned.
@@ -480,7 +480,7 @@ namespace GalroRa.Modbus
             // A short total can only come from the exception exit of the loop, so the device's
             // exception code is reported.
             if (total != reqDataLen)
-                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]), replyData[8]);
+                throw new ModbusExceptionException(String.Format("Device return EXCEPTION code #{0}", replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]), replyData[ModbusConstants.MB_TCP_EXCEPTION_CODE_POS]);
             // Timing covers only successful replies; on an exception it stays 0.
             TimeSpan elapsed = DateTime.Now - startTime;
             _LastReplyReadTime = (int)elapsed.TotalMilliseconds;

@@ -15,16 +15,16 @@ namespace GalroRa.Modbus
         public void Parse(byte[] data)
         {
             Id = 0;
-            Id |= data[0] << 8;
-            Id |= data[1];
+            Id |= data[ModbusConstants.MB_TCP_HDR_REQUEST_ID_POS_HIGH] << 8;
+            Id |= data[ModbusConstants.MB_TCP_HDR_REQUEST_ID_POS_LOW];
 
             ProtoId = 0;
-            ProtoId |= data[2] << 8;
-            ProtoId |= data[3];
+            ProtoId |= data[ModbusConstants.MB_TCP_HDR_PROTO_POS_HIGH] << 8;
+            ProtoId |= data[ModbusConstants.MB_TCP_HDR_PROTO_POS_LOW];
 
             DataLength = 0;
-            DataLength |= data[4] << 8;
-            DataLength |= data[5];
+            DataLength |= data[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_HIGH] << 8;
+            DataLength |= data[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_LOW];
         }
     }
 }

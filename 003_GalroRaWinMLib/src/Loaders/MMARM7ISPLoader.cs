@@ -93,7 +93,7 @@ namespace GalroRa.WinMLib.Loaders
             LoaderSettings.commSettings.echo = 0;
             LoaderSettings.commSettings.flow = 0;
             LoaderSettings.commSettings.parity = 0;
-            LoaderSettings.commSettings.stopbits = 0;
+            LoaderSettings.commSettings.stopbits = COMM_STOPBITS.PORT_STOPBITS_ONE;
             LoaderSettings.reserved = new int[5];
             LoaderSettings.reserved[1] = InterPacketDelay;
             // A no-op handler is attached if none is set, so the native call always gets a

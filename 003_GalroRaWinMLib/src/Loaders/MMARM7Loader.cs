@@ -94,7 +94,7 @@ namespace GalroRa.WinMLib.Loaders
             LoaderSettings.commSettings.echo = 0;
             LoaderSettings.commSettings.flow = 0;
             LoaderSettings.commSettings.parity = 0;
-            LoaderSettings.commSettings.stopbits = 0;
+            LoaderSettings.commSettings.stopbits = COMM_STOPBITS.PORT_STOPBITS_ONE;
             // The DLL reads the packet delay from reserved[1]; the array needs five slots to match
             // the native struct.
             LoaderSettings.reserved = new int[5];

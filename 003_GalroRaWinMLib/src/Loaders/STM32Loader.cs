@@ -88,7 +88,7 @@ namespace GalroRa.WinMLib.Loaders
             LoaderSettings.commSettings.flow = 0;
             // Parity 2 is sent for even parity, which this DLL expects at a fixed 115200 baud.
             LoaderSettings.commSettings.parity = 2;                     // Parity EVEN!!
-            LoaderSettings.commSettings.stopbits = 0;
+            LoaderSettings.commSettings.stopbits = COMM_STOPBITS.PORT_STOPBITS_ONE;
             LoaderSettings.commSettings.baud = 115200;
             // Flag bits in reserved[2]: bit 0 verify, bit 1 mass erase; e.g. both set gives 3.
             int flags = VerifyFlash ? 1 : 0;
