@@ -8,7 +8,7 @@ namespace GalroRa.WinMLib.Loaders
     public class STM32Loader : GalroRa.WinMLib.Loaders.ILoader
     {         
         /// <summary>
-        /// Neither constant is used in the shown code.
+        /// Neither constant is used.
         /// </summary>
         private const int MODE_PGM = 0;
         private const int MODE_RUN = 1;        
