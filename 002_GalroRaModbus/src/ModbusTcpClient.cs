@@ -365,7 +365,9 @@ namespace GalroRa.Modbus
             }
 
             //Get data length.
-            int dataLength = replyData[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_HIGH] << 8 | replyData[ModbusConstants.MB_TCP_HDR_DATA_LEN_POS_LOW];
+            ModbusTcpHeader header = new ModbusTcpHeader();
+            header.Parse(replyData);
+            int dataLength = header.DataLength;
             // Rejects lengths that would overrun replyData before reading the body.
             if (dataLength > ModbusConstants.MB_MAX_DATA_LEN)
             {
